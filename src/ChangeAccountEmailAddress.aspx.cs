@@ -13,7 +13,6 @@ using VellevanX.Core.DataAccessServices;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using VellevanX.Core;
-using CacheManager.Enums;
 
 public partial class ChangeAccountEmailAddress : System.Web.UI.Page
 {

@@ -15,7 +15,6 @@ using VellevanX.Core.DataAccessServices;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using VellevanX.Core;
-using CacheManager.Enums;
 
 public partial class ChangeAccountPassword : System.Web.UI.Page
 {

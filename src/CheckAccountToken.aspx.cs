@@ -11,7 +11,6 @@ using VellevanX.Core.Logger;
 using VellevanX.Core.DBContext;
 using System.Data.SqlClient;
 using VellevanX.Core;
-using CacheManager.Enums;
 
 public partial class CheckAccountToken : System.Web.UI.Page
 {

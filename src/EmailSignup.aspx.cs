@@ -12,7 +12,6 @@ using VellevanX.Core.DBContext;
 using VellevanX.Core.DataAccessServices;
 using System.Data.SqlClient;
 using VellevanX.Core;
-using CacheManager.Enums;
 
 public partial class EmailSignup : System.Web.UI.Page
 {

@@ -15,7 +15,6 @@ using VellevanX.Core.Logger;
 
 using VellevanX.Core.DBContext;
 using System.Data.SqlClient;
-using CacheManager.Enums;
 using VellevanX.Core;
 
 public partial class GetTokenProps : System.Web.UI.Page

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="AccountPermission.aspx.cs" Inherits="AccountPermission" %>

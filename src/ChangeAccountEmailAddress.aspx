@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="ChangeAccountEmailAddress.aspx.cs" Inherits="ChangeAccountEmailAddress" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="ChangeAccountPassword.aspx.cs" Inherits="ChangeAccountPassword" %>

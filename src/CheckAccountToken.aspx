@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="CheckAccountToken.aspx.cs" Inherits="CheckAccountToken" %>

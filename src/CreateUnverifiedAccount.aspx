@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="CreateUnverifiedAccount.aspx.cs" Inherits="CreateUnverifiedAccount" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="EmailSignup.aspx.cs" Inherits="EmailSignup" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="GetAccountProfile.aspx.cs" Inherits="GetAccountProfile" %>

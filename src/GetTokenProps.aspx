@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="GetTokenProps.aspx.cs" Inherits="GetTokenProps" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="LoadSettingsXML.aspx.cs" Inherits="LoadSettingsXML" %>

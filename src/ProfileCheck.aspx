@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="ProfileCheck.aspx.cs" Inherits="ProfileCheck" %>

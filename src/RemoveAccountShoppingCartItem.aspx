@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="RemoveAccountShoppingCartItem.aspx.cs" Inherits="RemoveAccountShoppingCartItem" %>

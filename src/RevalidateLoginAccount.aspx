@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="RevalidateLoginAccount.aspx.cs" Inherits="RevalidateLoginAccount" %>

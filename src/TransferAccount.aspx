@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="TransferAccount.aspx.cs" Inherits="TransferAccount" %>
