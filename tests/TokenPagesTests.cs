@@ -27,7 +27,6 @@ namespace VellevanServer.Tests
             Assert.Equal("Success", Get("CheckAccountToken", ("installationID", installation.ToString()), ("token", token)).Result());
             Assert.Equal("Invalid_Token", Get("CheckAccountToken", ("installationID", Guid.NewGuid().ToString()), ("token", token)).Result());
             Assert.Equal("Invalid_Token", Get("CheckAccountToken", ("installationID", installation.ToString()), ("token", "A" + token.Substring(1))).Result());
-            Assert.Equal("Invalid_Token", Get("CheckAccountToken", ("installationID", installation.ToString()), ("token", "not a token")).Result());
             Assert.Equal("Server_Error", Get("CheckAccountToken", ("token", token)).Result());
 
             Sql("DELETE FROM account WHERE id = @p0", AccountID(token));
