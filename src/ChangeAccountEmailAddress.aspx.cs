@@ -51,10 +51,11 @@ public partial class ChangeAccountEmailAddress : System.Web.UI.Page
            ex,
            4097,
            (short)TraceType.User);
+                result = ReturnCodesHelper.BuildResultXML(ReturnCodes.Server_Error);
             }
 
 
-            // If an exception was logged, result is still "" and an empty XML body is written.
+            // If an exception was logged, result is Server_Error.
             Response.Clear();
             Response.ContentType = "text/xml";
             Response.Cache.SetLastModified(DateTime.Now);

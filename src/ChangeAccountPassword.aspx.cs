@@ -45,8 +45,8 @@ public partial class ChangeAccountPassword : System.Web.UI.Page
 
             try
             {
-                // An installationID that is null or not a GUID throws here. The catch only logs
-                // it, so result stays "".
+                // An installationID that is null or not a GUID throws here. The catch logs it and
+                // answers Server_Error.
                 Guid installationID = new Guid(installationIDStr);
 
                 DALAccount DalAccount = new DALAccount();
@@ -59,14 +59,13 @@ public partial class ChangeAccountPassword : System.Web.UI.Page
          ex,
          4097,
          (short)TraceType.User);
+                result = ReturnCodesHelper.BuildResultXML(ReturnCodes.Server_Error);
             }
 
 
             Response.Clear();
             var responseText = result;
             Response.ContentType = "text/xml";
-            // When result is still "", XElement.Parse throws. That happens outside the try, so a
-            // failed call cannot be returned as JSON.
             if (responseFormat == "json")
             {
                 // The final true omits the root element, so only its children become JSON

@@ -51,13 +51,14 @@ public partial class CreateUnverifiedAccount : System.Web.UI.Page
          ex,
          4097,
          (short)TraceType.User);
+                result = ReturnCodesHelper.BuildResultXML(ReturnCodes.Server_Error);
             }
 
 
             Response.Clear();
             Response.ContentType = "text/xml";
             Response.Cache.SetLastModified(DateTime.Now);
-            // result stays "" when the GUID parse or the DAL call throws.
+            // result is Server_Error when the GUID parse or the DAL call throws.
             Response.Write(result);
             Response.End();
         }

@@ -58,6 +58,7 @@ public partial class UpdateAccount : System.Web.UI.Page
          ex,
          4097,
          (short)TraceType.User);
+                result = ReturnCodesHelper.BuildResultXML(ReturnCodes.Server_Error);
             }
 
 

@@ -63,6 +63,7 @@ namespace VellevanServer.Tests
 
             string json = Text("ChangeAccountPassword", ("installationID", installation.ToString()), ("email", email), ("oldpassword", "new"), ("newpassword", "newer"), ("responseFormat", "json"));
             Assert.StartsWith("{\"Result\":\"Success\",\"token\":\"", json);
+            Assert.Equal("{\"Result\":\"Server_Error\"}", Text("ChangeAccountPassword", ("email", email), ("oldpassword", "newer"), ("newpassword", "x"), ("responseFormat", "json")));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace VellevanServer.Tests
             Assert.Equal(installation.ToString("N"), (string)Props(token).Element("email"));
             Assert.Equal(AccountID(token), AccountID(UnverifiedToken(installation)));
             Assert.NotEqual(AccountID(token), AccountID(UnverifiedToken(Guid.NewGuid())));
-            Assert.Equal("", Text("CreateUnverifiedAccount"));
+            Assert.Equal("Server_Error", Get("CreateUnverifiedAccount").Result());
         }
 
         [Fact]
