@@ -55,11 +55,10 @@ public partial class GetTokenProps : System.Web.UI.Page
 
                     // GetBuffer returns the whole internal buffer, which can include unused
                     // trailing zero bytes. The two Substring calls remove everything before the
-                    // first '<' (char 60) and after the last '>' (char 62). The leading part
-                    // includes the UTF-8 BOM.
-                    string resultLarge = Encoding.UTF8.GetString(memoryStream.GetBuffer());
-                    resultLarge = resultLarge.Substring(resultLarge.IndexOf(Convert.ToChar(60)));
-                    result = resultLarge.Substring(0, resultLarge.LastIndexOf(Convert.ToChar(62)) + 1);
+                    // first '<' and after the last '>'. The leading part includes the UTF-8 BOM.
+                    string serializedToken = Encoding.UTF8.GetString(memoryStream.GetBuffer());
+                    serializedToken = serializedToken.Substring(serializedToken.IndexOf('<'));
+                    result = serializedToken.Substring(0, serializedToken.LastIndexOf('>') + 1);
                 }
             }
             catch (Exception exp)
