@@ -80,9 +80,8 @@ public partial class TransferAccount : System.Web.UI.Page
                 resultXML = ReturnCodesHelper.BuildResultXML(ReturnCodes.Server_Error);
             }
 
-            // This unconditionally replaces the Server_Error set above. The reply always reflects
-            // ResponseCode, whose name must match a ReturnCodes member or Enum.Parse throws.
-            resultXML = ReturnCodesHelper.BuildResultXML((ReturnCodes)Enum.Parse(typeof(ReturnCodes), transferAccountResponse.ResponseCode.ToString()));
+            // This unconditionally replaces the Server_Error set above with ResponseCode.
+            resultXML = ReturnCodesHelper.BuildResultXML(transferAccountResponse.ResponseCode);
 
             return;
         }
@@ -132,12 +131,12 @@ public partial class TransferAccount : System.Web.UI.Page
             {
                 // All four name and e-mail fields are mandatory. Any one missing throws
                 // NullReferenceException, which makes the request invalid.
-                newFirstName = Request.Params["newFirstName"].ToString().Trim();
-                newLastName = Request.Params["newLastName"].ToString().Trim();
-                oldEmailAddress = Request.Params["oldEmailAddress"].ToString().Trim();
-                newEmailAddress = Request.Params["newEmailAddress"].ToString().Trim();
+                newFirstName = Request.Params["newFirstName"].Trim();
+                newLastName = Request.Params["newLastName"].Trim();
+                oldEmailAddress = Request.Params["oldEmailAddress"].Trim();
+                newEmailAddress = Request.Params["newEmailAddress"].Trim();
                 // The token used to authenticate is also passed on as TempToken.
-                tempToken = Request.Params["token"].ToString().Trim();
+                tempToken = Request.Params["token"].Trim();
             }
 
             #endregion
