@@ -76,7 +76,7 @@ public partial class CreateAccount : System.Web.UI.Page
             }
 
             // Do register
-            string resultSmall = "";
+            string resultXML = "";
             bool result = false;
 
             try
@@ -84,7 +84,7 @@ public partial class CreateAccount : System.Web.UI.Page
                 Guid installationID = new Guid(installationIDStr);
 
                 DALAccount DalAccount = new DALAccount();
-                result = DalAccount.RegisterNewAccount(emailAddress, password, installationID, siteID, emailSignup, tempToken, firstName, lastName, postalCode, initialProduct, roleActionId, source, brandID, out resultSmall);
+                result = DalAccount.RegisterNewAccount(emailAddress, password, installationID, siteID, emailSignup, tempToken, firstName, lastName, postalCode, initialProduct, roleActionId, source, brandID, out resultXML);
             }
             catch (Exception ex)
             {
@@ -98,8 +98,8 @@ public partial class CreateAccount : System.Web.UI.Page
             Response.Clear();
             Response.ContentType = "text/xml";
             Response.Cache.SetLastModified(DateTime.Now);
-            // When registration throws, resultSmall is "" and an empty body is sent.
-            Response.Write(resultSmall);
+            // When registration throws, resultXML is "" and an empty body is sent.
+            Response.Write(resultXML);
 
             // Add the response headers for token cookies to work in browser and mobile
             if (result)

@@ -40,15 +40,15 @@ public partial class UpdateAccount : System.Web.UI.Page
                 Guid clientInstallationID = new Guid(installationIDStr);
 
                 DALAccount DalAccount = new DALAccount();
-                bool flag = true;
-                // When no e-mail change is requested, flag stays true so the name change is not
-                // blocked.
+                bool emailChangeSucceeded = true;
+                // When no e-mail change is requested, emailChangeSucceeded stays true so the name
+                // change is not blocked.
                 if (oldEmailAddress != null && newEmailAddress != null)
-                    flag = DalAccount.AccountChangeEmailAddress(token, oldEmailAddress, newEmailAddress, clientInstallationID, ipAddress, clientChallengeUnencrypted, ref result);
+                    emailChangeSucceeded = DalAccount.AccountChangeEmailAddress(token, oldEmailAddress, newEmailAddress, clientInstallationID, ipAddress, clientChallengeUnencrypted, ref result);
 
                 // A failed e-mail change skips the name change. Result then holds the e-mail
                 // reply. When both changes run, result ends up holding the name reply.
-                if (firstName != null && lastName != null && flag)
+                if (firstName != null && lastName != null && emailChangeSucceeded)
                     DalAccount.AccountChangeName(token, firstName, lastName, clientInstallationID, ipAddress, clientChallengeUnencrypted, ref result);
             }
             catch (Exception ex)
